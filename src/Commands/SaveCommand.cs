@@ -46,8 +46,8 @@ public class SaveCommand : RootCommand
 
         AddOption(outOption);
 
-        // ConnectionStringConfigurationExtensions looks for "-s" in the raw arguments and throws
-        // without it. Keep this alias in step with its constant.
+        // ConnectionStringConfigurationExtensions looks for "-s" or "--storageentities" in the raw
+        // arguments and throws without either. Keep these aliases in step with its constants.
         var storageEntitiesOption = new Option<string>(new[] { "--storageentities", "-s" }, defaultStorageEntitiesOption,
             "Url to FLA_StorageDB database")
         {

@@ -7,10 +7,11 @@ namespace NV.CLI.SyncStorage.Extensions;
 public static class ConnectionStringConfigurationExtensions
 {
     private const string StorageEntities = "-s";
+    private const string StorageEntitiesLong = "--storageentities";
 
     /// <summary>
-    /// This scans the raw arguments, so only the literal "-s" token counts and "--storageentities"
-    /// is not recognised. The token after it is taken as the connection string.
+    /// This scans the raw arguments for the literal "-s" or "--storageentities" token. The token
+    /// after it is taken as the connection string.
     /// </summary>
     public static void AddConnectionStringsToConfiguration(this IServiceCollection services, string[] args)
     {
@@ -26,7 +27,7 @@ public static class ConnectionStringConfigurationExtensions
 
         var list = args.ToList();
         var connectionDict = new Dictionary<string, string>();
-        var i = list.IndexOf(StorageEntities);
+        var i = list.FindIndex(arg => arg is StorageEntities or StorageEntitiesLong);
 
         if (i == -1)
         {

@@ -1,0 +1,7 @@
+namespace NV.CLI.SyncStorage.Enums;
+
+public enum FileFormatEnum
+{
+    Bin,
+    Json
+}
