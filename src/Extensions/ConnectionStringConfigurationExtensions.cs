@@ -29,7 +29,7 @@ public static class ConnectionStringConfigurationExtensions
         var connectionDict = new Dictionary<string, string>();
         var i = list.FindIndex(arg => arg is StorageEntities or StorageEntitiesLong);
 
-        if (i == -1)
+        if (i == -1 || i + 1 == list.Count)
         {
             throw new ArgumentException("Mandatory option is missed", StorageEntities);
         }
