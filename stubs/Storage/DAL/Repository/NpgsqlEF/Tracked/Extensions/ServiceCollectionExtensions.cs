@@ -11,7 +11,7 @@ public static class ServiceCollectionExtensions
 {
     public static IServiceCollection AddStorageDal(this IServiceCollection services, IConfiguration configuration)
     {
-        services.AddSingleton(NpgsqlDataSource.Create(configuration.GetConnectionString("StorageEntities")!));
+        services.AddSingleton(_ => NpgsqlDataSource.Create(configuration.GetConnectionString("StorageEntities")!));
         services.AddSingleton<IStorageLogic, StorageLogic>();
         return services;
     }
