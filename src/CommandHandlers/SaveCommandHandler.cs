@@ -59,12 +59,11 @@ public class SaveCommandHandler : ICommandHandler
         AnsiConsole.WriteLine();
 
         var directoryInfo = new DirectoryInfo(Output);
-        var requestedBranchId = BranchId;
         // The name is built before the fetch, so its timestamp marks when the run started rather
         // than when the data arrived.
-        var fileName = _fileManager.GenerateFileName(requestedBranchId, Format);
+        var fileName = _fileManager.GenerateFileName(BranchId, Format);
 
-        var storage = await _syncStorageService.GetStorageData(requestedBranchId, cancellationToken);
+        var storage = await _syncStorageService.GetStorageData(BranchId, cancellationToken);
 
         // The reference Tuple is unpacked into the value tuple the file manager expects. Item1 is
         // the data by key and Item2 is the last known version.
